@@ -111,5 +111,61 @@ namespace FreeVideoToApp.Tests
 		{
 			return f.GetType().Name.Contains("MessageBox");
 		}
+
+		/// <summary>The texts a message box shows, read from its fields.</summary>
+		public static string MessageText(Form box)
+		{
+			return string.Join("\n", box.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic)
+				.Where(f => f.FieldType == typeof(string)).Select(f => f.GetValue(box) as string));
+		}
+
+		/// <summary>Answers the next file dialog with the given files.</summary>
+		public static void ChooseFiles(params string[] paths)
+		{
+			WhenShown(f => f.GetType().Name == "DialogForm" && f.AcceptButton != null, f =>
+			{
+				f.Controls.OfType<ComboBox>().Where(c => c.GetType() == typeof(ComboBox)).ElementAt(1).Text =
+					paths.Length == 1 ? paths[0] : string.Join(" ", paths.Select(p => "\"" + p + "\""));
+				((Button)f.AcceptButton).PerformClick();
+			});
+		}
+
+		/// <summary>Closes the next message box and hands back its texts.</summary>
+		public static Func<string> DismissMessage()
+		{
+			string text = null;
+			WhenShown(IsMessageBox, f => { text = MessageText(f); f.Close(); });
+			return () => text;
+		}
+
+		static string media;
+
+		/// <summary>Short files made by ffmpeg: a video with two audio tracks, a second video, an MP3, and a file that is no media.</summary>
+		public static string Media(string name)
+		{
+			if (media == null)
+			{
+				media = Path.Combine(Path.GetTempPath(), "fvta-media");
+				Directory.CreateDirectory(media);
+				Ffmpeg("-f lavfi -i testsrc=duration=2:size=320x240:rate=25 -f lavfi -i sine=frequency=440:duration=2 -f lavfi -i sine=frequency=880:duration=2 -map 0 -map 1 -map 2 -c:v mpeg4 -c:a aac -metadata:s:a:1 title=Second " + Path.Combine(media, "two-tracks.mkv"));
+				Ffmpeg("-f lavfi -i testsrc=duration=3:size=160x120:rate=25 -f lavfi -i sine=duration=3 -c:v mpeg4 -c:a aac " + Path.Combine(media, "clip.mp4"));
+				Ffmpeg("-f lavfi -i sine=duration=1 -c:a libmp3lame -metadata title=Song -metadata artist=Someone " + Path.Combine(media, "song.mp3"));
+				File.WriteAllText(Path.Combine(media, "broken.mp4"), "no media here");
+			}
+			return Path.Combine(media, name);
+		}
+
+		public static string Ffmpeg(string args)
+		{
+			return Run("ffmpeg", "-y -v error " + args);
+		}
+
+		public static string Run(string program, string args)
+		{
+			var p = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(program, args) { UseShellExecute = false, RedirectStandardOutput = true });
+			var output = p.StandardOutput.ReadToEnd();
+			p.WaitForExit();
+			return output;
+		}
 	}
 }

@@ -24,6 +24,9 @@ namespace DVDVideoSoft.VideoUtils
 		{
 			var info = VideoFunctions.StartInfo(@"ffplay", @"-nodisp", @"-autoexit", @"-loglevel", @"quiet", @"-loop", loop ? @"0" : @"1", FileUtils.ToNativePath(FileName));
 			info.RedirectStandardOutput = info.RedirectStandardError = false;
+			// Without a sound device ffplay plays to SDL's dummy driver.
+			if (Path.DirectorySeparatorChar == '/' && !Directory.Exists(@"/dev/snd") && !info.EnvironmentVariables.ContainsKey(@"SDL_AUDIODRIVER"))
+				info.EnvironmentVariables[@"SDL_AUDIODRIVER"] = @"dummy";
 			process = Process.Start(info);
 		}
 
