@@ -26,20 +26,47 @@ namespace FreeVideoToApp.Tests
 				Directory.Delete(DataDir, true);
 		}
 
+		static readonly System.Collections.Concurrent.BlockingCollection<Action> work = new System.Collections.Concurrent.BlockingCollection<Action>();
+
+		/// <summary>
+		/// Runs the body on the one UI thread of the test run: Mono's WinForms synchronization
+		/// context belongs to the first thread that made one.
+		/// </summary>
 		public static void OnUiThread(Action body)
 		{
-			Exception error = null;
-			var thread = new Thread(() =>
+			if (uiThread == null)
 			{
-				try { body(); }
-				catch (Exception e) { error = e; }
-			});
-			thread.SetApartmentState(ApartmentState.STA);
-			thread.Start();
-			thread.Join();
+				uiThread = new Thread(() =>
+				{
+					// as Application.Run does, so that background work reports back to this thread
+					SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+					foreach (var action in work.GetConsumingEnumerable())
+						action();
+				}) { IsBackground = true };
+				uiThread.SetApartmentState(ApartmentState.STA);
+				uiThread.Start();
+			}
+			Exception error = null;
+			using (var done = new ManualResetEventSlim())
+			{
+				work.Add(() =>
+				{
+					try { body(); }
+					catch (Exception e) { error = e; }
+					finally
+					{
+						foreach (var form in Application.OpenForms.Cast<Form>().ToArray())
+							form.Dispose();
+						done.Set();
+					}
+				});
+				done.Wait();
+			}
 			if (error != null)
 				throw new Exception("UI thread failed", error);
 		}
+
+		static Thread uiThread;
 
 		/// <summary>Builds the main window as Bootstrapper does, shows it and lets it load.</summary>
 		public static Main Start()
@@ -147,7 +174,7 @@ namespace FreeVideoToApp.Tests
 			{
 				media = Path.Combine(Path.GetTempPath(), "fvta-media");
 				Directory.CreateDirectory(media);
-				Ffmpeg("-f lavfi -i testsrc=duration=2:size=320x240:rate=25 -f lavfi -i sine=frequency=440:duration=2 -f lavfi -i sine=frequency=880:duration=2 -map 0 -map 1 -map 2 -c:v mpeg4 -c:a aac -metadata:s:a:1 title=Second " + Path.Combine(media, "two-tracks.mkv"));
+				Ffmpeg("-f lavfi -i testsrc=duration=2:size=320x240:rate=25 -f lavfi -i sine=frequency=440:duration=2 -f lavfi -i sine=frequency=880:duration=1 -map 0 -map 1 -map 2 -c:v mpeg4 -c:a aac -metadata:s:a:1 title=Second " + Path.Combine(media, "two-tracks.mkv"));
 				Ffmpeg("-f lavfi -i testsrc=duration=3:size=160x120:rate=25 -f lavfi -i sine=duration=3 -c:v mpeg4 -c:a aac " + Path.Combine(media, "clip.mp4"));
 				Ffmpeg("-f lavfi -i sine=duration=1 -c:a libmp3lame -metadata title=Song -metadata artist=Someone " + Path.Combine(media, "song.mp3"));
 				File.WriteAllText(Path.Combine(media, "broken.mp4"), "no media here");
