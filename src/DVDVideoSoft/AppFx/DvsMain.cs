@@ -142,6 +142,9 @@ namespace DVDVideoSoft.AppFx
 		protected override void OnShown(EventArgs e)
 		{
 			base.OnShown(e);
+			// Without a window manager (Xvfb) no activation arrives, so the first showing counts as one.
+			if (ActiveForm != this)
+				OnActivated(EventArgs.Empty);
 			suppressWndProc = false;
 			if (splash != null)
 			{

@@ -50,7 +50,11 @@ namespace DVDVideoSoft.Utils
 
 		public static void OpenDirectory(string path)
 		{
-			Process.Start(new ProcessStartInfo(ToNativePath(path)) { UseShellExecute = true });
+			// Mono's shell execute runs a folder instead of opening it, so there xdg-open is asked.
+			if (Path.DirectorySeparatorChar == '/')
+				Process.Start(@"xdg-open", "\"" + ToNativePath(path) + "\"");
+			else
+				Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
 		}
 
 		/// <summary>
