@@ -72,6 +72,8 @@ namespace FreeVideoToApp.Tests
 		public static Main Start()
 		{
 			var main = new Main();
+			// the test host's own arguments are no files for the program
+			typeof(Main).GetField("firstActivation", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(main, false);
 			main.Show();
 			Pump(300);
 			return main;

@@ -1,0 +1,94 @@
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using DVDVideoSoft.DialogForms;
+using DVDVideoSoft.VideoUtils;
+using Xunit;
+using static FreeVideoToApp.Tests.AppHarness;
+
+namespace FreeVideoToApp.Tests
+{
+	public class NameAndTagsTests
+	{
+		readonly string output = Path.Combine(Path.GetTempPath(), "fvta-out");
+
+		public NameAndTagsTests()
+		{
+			Reset();
+			if (Directory.Exists(output))
+				Directory.Delete(output, true);
+		}
+
+		static Main StartWithOutput(string folder, int category)
+		{
+			var main = Start();
+			var box = Field<TextBox>(main, "textBoxOutputFolder");
+			box.Text = folder;
+			box.Tag = true;
+			Call(main, "textBoxOutputFolder_Leave", box, System.EventArgs.Empty);
+			Field<ComboBox>(main, "comboBoxPresetCategories").SelectedIndex = category;
+			return main;
+		}
+
+		static void ConvertAll(Main main)
+		{
+			Click(main, "buttonStart_Click");
+			var progress = Field<FormProgress>(main, "convertingProgressForm");
+			Assert.True(PumpUntil(() => progress.DisplayMode == ProgressDisplayMode.Completed, 120));
+		}
+
+		static string Probe(string file, string entries)
+		{
+			return Run("ffprobe", "-v error -show_entries " + entries + " -of csv=p=0 \"" + file + "\"").Trim();
+		}
+
+		[Fact]
+		public void TheStoredNamePatternNamesTheConvertedFiles()
+		{
+			OnUiThread(() =>
+			{
+				var main = StartWithOutput(output, 0);
+				string preview = null;
+				WhenShown(f => f is NameFormatForm, f =>
+				{
+					f.Controls.Find("patternBox", true)[0].Text = "<name>-phone";
+					preview = f.Controls.Find("previewLabel", true)[0].Text;
+					((Button)f.AcceptButton).PerformClick();
+				});
+				Click(main, "buttonNameFormat_Click");
+				Assert.Equal("video-phone.mp4", preview);
+				main.AddFileToList(Media("clip.mp4"));
+				ConvertAll(main);
+				main.Close();
+			});
+			Assert.True(File.Exists(Path.Combine(output, "clip-phone.mp4")));
+		}
+
+		[Fact]
+		public void TagsAreReadOnAddEditedAndWrittenIntoTheMp3()
+		{
+			OnUiThread(() =>
+			{
+				var main = StartWithOutput(output, 2);
+				main.AddFileToList(Media("song.mp3"));
+				var list = Field<ListView>(main, "listView");
+				Assert.Equal("Someone", ((ConversionInfo)((ConversionItem)list.Items[0].Tag).Info).TagArtist);
+				list.Items[0].Selected = true;
+				string shownTitle = null;
+				WhenShown(f => f is TagsForm, f =>
+				{
+					shownTitle = f.Controls.Find("title", true)[0].Text;
+					f.Controls.Find("album", true)[0].Text = "First Album";
+					f.Controls.Find("year", true)[0].Text = "2024";
+					((Button)f.AcceptButton).PerformClick();
+				});
+				Click(main, "menuItemTags_Click");
+				Assert.Equal("Song", shownTitle);
+				ConvertAll(main);
+				main.Close();
+			});
+			var mp3 = Path.Combine(output, "song.mp3");
+			Assert.Equal(new[] { "2024", "First Album", "Someone", "Song" }, Probe(mp3, "format_tags=title,artist,album,date").Split(',').OrderBy(t => t));
+		}
+	}
+}
