@@ -51,6 +51,8 @@ namespace FreeVideoToApp.Tests
 			{
 				work.Add(() =>
 				{
+					// a fresh start: the language a test chose stays with this thread otherwise
+					Thread.CurrentThread.CurrentUICulture = System.Globalization.CultureInfo.InvariantCulture;
 					try { body(); }
 					catch (Exception e) { error = e; }
 					finally
