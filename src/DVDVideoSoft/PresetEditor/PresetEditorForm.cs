@@ -15,7 +15,7 @@ namespace DVDVideoSoft.PresetEditor
 	public class PresetEditorForm : Form, IPresetEditor, ILocalizable
 	{
 		readonly ListBox list = new ListBox { Dock = DockStyle.Left, Width = 220, IntegralHeight = false, Name = @"list" };
-		readonly TextBox name = new TextBox(), description = new TextBox(), audioCodec = new TextBox(),
+		readonly TextBox name = new TextBox { Name = @"name" }, description = new TextBox(), audioCodec = new TextBox(),
 			width = new TextBox { Name = @"width" }, height = new TextBox { Name = @"height" }, videoBitrate = new TextBox { Name = @"videoBitrate" }, audioBitrate = new TextBox { Name = @"audioBitrate" };
 		readonly ComboBox category = new ComboBox(), format = new ComboBox(), extension = new ComboBox(), videoCodec = new ComboBox();
 		readonly List<Label> labels = new List<Label>();
