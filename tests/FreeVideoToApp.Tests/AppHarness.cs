@@ -186,6 +186,37 @@ namespace FreeVideoToApp.Tests
 			return Path.Combine(media, name);
 		}
 
+		public static readonly string Output = Path.Combine(Path.GetTempPath(), "fvta-out");
+
+		public static void ClearOutput()
+		{
+			if (Directory.Exists(Output))
+				Directory.Delete(Output, true);
+		}
+
+		/// <summary>Types the folder into the output box and leaves it.</summary>
+		public static void SetOutputFolder(Main main, string folder)
+		{
+			var box = Field<TextBox>(main, "textBoxOutputFolder");
+			box.Text = folder;
+			box.Tag = true;
+			Call(main, "textBoxOutputFolder_Leave", box, EventArgs.Empty);
+		}
+
+		/// <summary>Starts converting and waits for the end; returns the progress form.</summary>
+		public static DVDVideoSoft.DialogForms.FormProgress Convert(Main main)
+		{
+			Click(main, "buttonStart_Click");
+			var progress = Field<DVDVideoSoft.DialogForms.FormProgress>(main, "convertingProgressForm");
+			Xunit.Assert.True(PumpUntil(() => progress.DisplayMode == DVDVideoSoft.DialogForms.ProgressDisplayMode.Completed, 120));
+			return progress;
+		}
+
+		public static string Probe(string file, string entries)
+		{
+			return Run("ffprobe", "-v error -show_entries " + entries + " -of csv=p=0 \"" + file + "\"").Trim();
+		}
+
 		public static string Ffmpeg(string args)
 		{
 			return Run("ffmpeg", "-y -v error " + args);

@@ -11,40 +11,15 @@ namespace FreeVideoToApp.Tests
 {
 	public class ConvertTests
 	{
-		readonly string output = Path.Combine(Path.GetTempPath(), "fvta-out");
-
 		public ConvertTests()
 		{
 			Reset();
-			if (Directory.Exists(output))
-				Directory.Delete(output, true);
+			ClearOutput();
 		}
 
 		static void SelectCategory(Main main, int index)
 		{
 			Field<ComboBox>(main, "comboBoxPresetCategories").SelectedIndex = index;
-		}
-
-		void SetOutputFolder(Main main, string folder)
-		{
-			var box = Field<TextBox>(main, "textBoxOutputFolder");
-			box.Text = folder;
-			box.Tag = true;
-			Call(main, "textBoxOutputFolder_Leave", box, System.EventArgs.Empty);
-		}
-
-		/// <summary>Starts converting and waits for the end; returns the progress form.</summary>
-		static FormProgress Convert(Main main)
-		{
-			Click(main, "buttonStart_Click");
-			var progress = Field<FormProgress>(main, "convertingProgressForm");
-			Assert.True(PumpUntil(() => progress.DisplayMode == ProgressDisplayMode.Completed, 120));
-			return progress;
-		}
-
-		static string Probe(string file, string entries)
-		{
-			return Run("ffprobe", "-v error -show_entries " + entries + " -of csv=p=0 \"" + file + "\"").Trim();
 		}
 
 		static string[] Lines(FormProgress progress)
@@ -64,8 +39,8 @@ namespace FreeVideoToApp.Tests
 				var stored = Field<TextBox>(main, "textBoxOutputFolder").Text;
 				SetOutputFolder(main, @"relative\folder");
 				Assert.Equal(stored, Field<TextBox>(main, "textBoxOutputFolder").Text);
-				SetOutputFolder(main, output);
-				Assert.True(Directory.Exists(output));
+				SetOutputFolder(main, Output);
+				Assert.True(Directory.Exists(Output));
 
 				main.AddFileToList(Media("clip.mp4"));
 				main.AddFileToList(sameName);
@@ -74,10 +49,10 @@ namespace FreeVideoToApp.Tests
 				Assert.Contains("Conversion completed successfully.", Lines(progress));
 				main.Close();
 			});
-			Assert.Equal(output, Registry.GetValue(@"HKEY_CURRENT_USER\" + RegKey, "LastOutputFolder", null));
+			Assert.Equal(Output, Registry.GetValue(@"HKEY_CURRENT_USER\" + RegKey, "LastOutputFolder", null));
 			foreach (var file in new[] { "clip.mp4", "clip (1).mp4" })
 			{
-				var path = Path.Combine(output, file);
+				var path = Path.Combine(Output, file);
 				Assert.Contains("mp4", Probe(path, "format=format_name"));
 				Assert.Equal("h264,640,360", Probe(path, "stream=codec_name,width,height -select_streams v"));
 				Assert.Equal("aac", Probe(path, "stream=codec_name -select_streams a"));
@@ -90,7 +65,7 @@ namespace FreeVideoToApp.Tests
 			OnUiThread(() =>
 			{
 				var main = Start();
-				SetOutputFolder(main, output);
+				SetOutputFolder(main, Output);
 				SelectCategory(main, 2);
 				main.AddFileToList(Media("two-tracks.mkv"));
 				var item = (DVDVideoSoft.VideoUtils.ConversionItem)Field<ListView>(main, "listView").Items[0].Tag;
@@ -98,7 +73,7 @@ namespace FreeVideoToApp.Tests
 				Convert(main);
 				main.Close();
 			});
-			var mp3 = Path.Combine(output, "two-tracks.mp3");
+			var mp3 = Path.Combine(Output, "two-tracks.mp3");
 			Assert.Equal("mp3,audio", Probe(mp3, "stream=codec_name,codec_type"));
 			// the second track is the one that lasts one second
 			Assert.InRange(double.Parse(Probe(mp3, "format=duration"), System.Globalization.CultureInfo.InvariantCulture), 0.9, 1.3);
@@ -113,7 +88,7 @@ namespace FreeVideoToApp.Tests
 			OnUiThread(() =>
 			{
 				var main = Start();
-				SetOutputFolder(main, output);
+				SetOutputFolder(main, Output);
 				main.AddFileToList(longClip);
 				Click(main, "buttonStart_Click");
 				var progress = Field<FormProgress>(main, "convertingProgressForm");
@@ -125,7 +100,7 @@ namespace FreeVideoToApp.Tests
 				Assert.True(main.Enabled);
 				main.Close();
 			});
-			Assert.False(File.Exists(Path.Combine(output, "long.mp4")));
+			Assert.False(File.Exists(Path.Combine(Output, "long.mp4")));
 		}
 
 		[Fact]
@@ -136,7 +111,7 @@ namespace FreeVideoToApp.Tests
 			OnUiThread(() =>
 			{
 				var main = Start();
-				SetOutputFolder(main, output);
+				SetOutputFolder(main, Output);
 				main.AddFileToList(Media("clip.mp4"));
 				main.AddFileToList(vanishing);
 				File.Delete(vanishing);
@@ -147,8 +122,8 @@ namespace FreeVideoToApp.Tests
 				Assert.Contains("Some files were not processed.", Lines(progress));
 				main.Close();
 			});
-			Assert.True(File.Exists(Path.Combine(output, "clip.mp4")));
-			Assert.False(File.Exists(Path.Combine(output, "fvta-vanishing.mp4")));
+			Assert.True(File.Exists(Path.Combine(Output, "clip.mp4")));
+			Assert.False(File.Exists(Path.Combine(Output, "fvta-vanishing.mp4")));
 			Assert.Contains("1 files failed", File.ReadAllText(Path.Combine(DataDir, "FreeVideoToApp.log")));
 		}
 	}

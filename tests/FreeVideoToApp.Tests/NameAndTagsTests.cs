@@ -10,36 +10,18 @@ namespace FreeVideoToApp.Tests
 {
 	public class NameAndTagsTests
 	{
-		readonly string output = Path.Combine(Path.GetTempPath(), "fvta-out");
-
 		public NameAndTagsTests()
 		{
 			Reset();
-			if (Directory.Exists(output))
-				Directory.Delete(output, true);
+			ClearOutput();
 		}
 
-		static Main StartWithOutput(string folder, int category)
+		static Main StartWithOutput(int category)
 		{
 			var main = Start();
-			var box = Field<TextBox>(main, "textBoxOutputFolder");
-			box.Text = folder;
-			box.Tag = true;
-			Call(main, "textBoxOutputFolder_Leave", box, System.EventArgs.Empty);
+			SetOutputFolder(main, Output);
 			Field<ComboBox>(main, "comboBoxPresetCategories").SelectedIndex = category;
 			return main;
-		}
-
-		static void ConvertAll(Main main)
-		{
-			Click(main, "buttonStart_Click");
-			var progress = Field<FormProgress>(main, "convertingProgressForm");
-			Assert.True(PumpUntil(() => progress.DisplayMode == ProgressDisplayMode.Completed, 120));
-		}
-
-		static string Probe(string file, string entries)
-		{
-			return Run("ffprobe", "-v error -show_entries " + entries + " -of csv=p=0 \"" + file + "\"").Trim();
 		}
 
 		[Fact]
@@ -47,7 +29,7 @@ namespace FreeVideoToApp.Tests
 		{
 			OnUiThread(() =>
 			{
-				var main = StartWithOutput(output, 0);
+				var main = StartWithOutput(0);
 				string preview = null;
 				WhenShown(f => f is NameFormatForm, f =>
 				{
@@ -58,10 +40,10 @@ namespace FreeVideoToApp.Tests
 				Click(main, "buttonNameFormat_Click");
 				Assert.Equal("video-phone.mp4", preview);
 				main.AddFileToList(Media("clip.mp4"));
-				ConvertAll(main);
+				Convert(main);
 				main.Close();
 			});
-			Assert.True(File.Exists(Path.Combine(output, "clip-phone.mp4")));
+			Assert.True(File.Exists(Path.Combine(Output, "clip-phone.mp4")));
 		}
 
 		[Fact]
@@ -69,7 +51,7 @@ namespace FreeVideoToApp.Tests
 		{
 			OnUiThread(() =>
 			{
-				var main = StartWithOutput(output, 2);
+				var main = StartWithOutput(2);
 				main.AddFileToList(Media("song.mp3"));
 				var list = Field<ListView>(main, "listView");
 				Assert.Equal("Someone", ((ConversionInfo)((ConversionItem)list.Items[0].Tag).Info).TagArtist);
@@ -84,10 +66,10 @@ namespace FreeVideoToApp.Tests
 				});
 				Click(main, "menuItemTags_Click");
 				Assert.Equal("Song", shownTitle);
-				ConvertAll(main);
+				Convert(main);
 				main.Close();
 			});
-			var mp3 = Path.Combine(output, "song.mp3");
+			var mp3 = Path.Combine(Output, "song.mp3");
 			Assert.Equal(new[] { "2024", "First Album", "Someone", "Song" }, Probe(mp3, "format_tags=title,artist,album,date").Split(',').OrderBy(t => t));
 		}
 	}

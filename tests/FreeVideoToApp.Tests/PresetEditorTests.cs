@@ -2,7 +2,6 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using DVDVideoSoft.Controls;
-using DVDVideoSoft.DialogForms;
 using DVDVideoSoft.PresetEditor;
 using Xunit;
 using static FreeVideoToApp.Tests.AppHarness;
@@ -36,9 +35,7 @@ namespace FreeVideoToApp.Tests
 		[Fact]
 		public void AddedPresetIsSavedSelectedListedAfterRestartAndConvertsAsEdited()
 		{
-			var output = Path.Combine(Path.GetTempPath(), "fvta-out");
-			if (Directory.Exists(output))
-				Directory.Delete(output, true);
+			ClearOutput();
 			OnUiThread(() =>
 			{
 				var main = Start();
@@ -58,17 +55,12 @@ namespace FreeVideoToApp.Tests
 				var names = Field<ComboBox>(main, "doubleCombo").Items.Cast<CustomListItem<CustomListItemRow>>().Select(i => i.ToString());
 				Assert.Equal(new[] { "Smartphone MP4", "Phone 3GP", "My Phone" }, names);
 				Field<ComboBox>(main, "doubleCombo").SelectedIndex = 2;
-				var box = Field<TextBox>(main, "textBoxOutputFolder");
-				box.Text = output;
-				box.Tag = true;
-				Call(main, "textBoxOutputFolder_Leave", box, System.EventArgs.Empty);
+				SetOutputFolder(main, Output);
 				main.AddFileToList(Media("clip.mp4"));
-				Click(main, "buttonStart_Click");
-				var progress = Field<FormProgress>(main, "convertingProgressForm");
-				Assert.True(PumpUntil(() => progress.DisplayMode == ProgressDisplayMode.Completed, 60));
+				Convert(main);
 				main.Close();
 			});
-			Assert.Equal("320,180", Run("ffprobe", "-v error -select_streams v -show_entries stream=width,height -of csv=p=0 " + Path.Combine(output, "clip.mp4")).Trim());
+			Assert.Equal("320,180", Probe(Path.Combine(Output, "clip.mp4"), "stream=width,height -select_streams v"));
 		}
 
 		[Fact]

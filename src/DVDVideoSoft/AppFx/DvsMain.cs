@@ -187,19 +187,18 @@ namespace DVDVideoSoft.AppFx
 		protected void CheckForUpdates(bool silent)
 		{
 			var latest = UpdateServer.GetLatestVersion(appAsmName);
-			string answer = null;
 			Version version;
+			string answer;
 			if (latest == null || !Version.TryParse(latest, out version))
-				answer = CommonData.CannotCheckForUpdates;
+				answer = silent ? null : CommonData.CannotCheckForUpdates;
 			else if (version > new Version(versionStr))
 				answer = string.Format(CommonData.NewVersionAvailable, version);
-			else if (!silent)
-				answer = CommonData.NoUpdatesAvailable;
+			else
+				answer = silent ? null : CommonData.NoUpdatesAvailable;
 			if (answer == null)
 				return;
 			log.Info(@"check for updates: " + answer);
-			if (!silent || latest != null)
-				MessageBox.Show(this, answer, GetAppTitleWithVersion(), MessageBoxButtons.OK, MessageBoxIcon.Information);
+			MessageBox.Show(this, answer, GetAppTitleWithVersion(), MessageBoxButtons.OK, MessageBoxIcon.Information);
 		}
 
 		/// <summary>

@@ -162,7 +162,7 @@ namespace DVDVideoSoft.VideoUtils
 			worker.DoWork += (s, e) =>
 			{
 				var self = (BackgroundWorker)s;
-				for (var i = 0; i < items.Count; i++)
+				for (var i = 0; i < items.Count && !self.CancellationPending; i++)
 				{
 					var item = items[i];
 					var output = FileUtils.ToNativePath(item.OutFileName);
@@ -184,16 +184,14 @@ namespace DVDVideoSoft.VideoUtils
 					if (self.CancellationPending || error != null)
 						File.Delete(output);
 					if (self.CancellationPending)
-					{
-						e.Cancel = true;
-						return;
-					}
+						break;
 					errorInfos[i] = error;
 					Log(error == null ? @"converted " + output : @"failed " + item.FileName + @": " + error);
 					if (progress != null)
 						progress.ItemDone(item.FileName, error);
 					context.Post(state => { if (itemProcessedEvent != null) itemProcessedEvent(this, new ItemProcessedEventArgs(state)); }, item);
 				}
+				e.Cancel = self.CancellationPending;
 			};
 			worker.RunWorkerAsync();
 		}
