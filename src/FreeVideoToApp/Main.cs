@@ -749,8 +749,8 @@ namespace FreeVideoToApp
 			}
 			catch (Exception)
 			{
-				// A preset file that fails to load is renamed to "<name>_old<ext>", with an index
-				// appended if that name is taken. The next call then copies a fresh file from the
+				// A preset file that fails to load is renamed to "<name>_old<ext>" with the first free
+				// index appended. The next call then copies a fresh file from the
 				// install folder. The flag allows only one rename per run, so a broken install
 				// copy cannot cause endless retries.
 				if (!irrelevantPresetFileMowedAlready)

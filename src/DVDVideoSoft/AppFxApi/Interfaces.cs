@@ -131,12 +131,13 @@ namespace DVDVideoSoft.AppFxApi
 			this.name = name;
 		}
 
-		// "use the product's default" and "never use the default"
+		/// <summary>The value that says "take the product's default".</summary>
 		public string ToStringDefaultOverride()
 		{
 			return @"default:" + name;
 		}
 
+		/// <summary>The value that says "never take the product's default".</summary>
 		public string ToStringDefaultOverrideNot()
 		{
 			return @"!default:" + name;
