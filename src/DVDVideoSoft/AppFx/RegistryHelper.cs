@@ -14,19 +14,21 @@ namespace DVDVideoSoft.AppFx
 			this.keyPath = keyPath;
 		}
 
-		public string GetValue(string name, string defaultValue)
+		public object Read(string name)
 		{
 			using (var key = Registry.CurrentUser.OpenSubKey(keyPath))
-			{
-				var value = key == null ? null : key.GetValue(name);
-				return value == null ? defaultValue : value.ToString();
-			}
+				return key == null ? null : key.GetValue(name);
+		}
+
+		public string GetValue(string name, string defaultValue)
+		{
+			var value = Read(name);
+			return value == null ? defaultValue : value.ToString();
 		}
 
 		public bool IsValueExists(string name)
 		{
-			using (var key = Registry.CurrentUser.OpenSubKey(keyPath))
-				return key != null && key.GetValue(name) != null;
+			return Read(name) != null;
 		}
 
 		public void SetValueSafe(string name, object value)

@@ -80,17 +80,16 @@ namespace DVDVideoSoft.AppFxApi
 
 	public class RegistryPropsReader
 	{
-		readonly string keyPath;
+		readonly AppFx.RegistryHelper registry;
 
 		public RegistryPropsReader(string keyPath)
 		{
-			this.keyPath = keyPath;
+			registry = new AppFx.RegistryHelper(keyPath);
 		}
 
 		public object Read(string name)
 		{
-			using (var key = Registry.CurrentUser.OpenSubKey(keyPath))
-				return key == null ? null : key.GetValue(name);
+			return registry.Read(name);
 		}
 	}
 
