@@ -1062,6 +1062,7 @@ namespace FreeVideoToApp
 			var result = new List<ConversionItem>();
 
 			var preset = SelectedPreset;
+			GetOutputFilenameForm().Extension = preset.Extension;
 
 			var addedNames = new List<string>();
 
@@ -1599,6 +1600,7 @@ namespace FreeVideoToApp
 					}
 				}
 				tr.Close();
+				UpdateButtons();
 
 				if (sb.Length > 0)
 				{

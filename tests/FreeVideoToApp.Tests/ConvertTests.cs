@@ -80,6 +80,23 @@ namespace FreeVideoToApp.Tests
 		}
 
 		[Fact]
+		public void RingtonesAfterAPresetChangeAreWrittenBesideEachOther()
+		{
+			OnUiThread(() =>
+			{
+				var main = Start();
+				SetOutputFolder(main, Output);
+				main.AddFileToList(Media("clip.mp4"));
+				SelectCategory(main, 3);
+				Convert(main);
+				Convert(main);
+				main.Close();
+			});
+			foreach (var file in new[] { "clip.m4r", "clip (1).m4r" })
+				Assert.Equal("aac", Probe(Path.Combine(Output, file), "stream=codec_name"));
+		}
+
+		[Fact]
 		public void AbortStopsTheRunAndRemovesThePartialOutput()
 		{
 			var longClip = Path.Combine(Path.GetDirectoryName(Media("clip.mp4")), "long.mp4");

@@ -62,6 +62,7 @@ namespace FreeVideoToApp.Tests
 				ChooseFiles(jobs);
 				Click(main, "menuItemLoadJobList_Click");
 				Assert.Equal(saved, Rows(main));
+				Assert.True(Field<Button>(main, "buttonStart").Enabled);
 
 				File.AppendAllText(jobs, Media("gone.mp4") + "\n");
 				ChooseFiles(jobs);

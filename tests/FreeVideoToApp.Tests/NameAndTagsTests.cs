@@ -47,19 +47,23 @@ namespace FreeVideoToApp.Tests
 		}
 
 		[Fact]
-		public void TagsAreReadOnAddEditedAndWrittenIntoTheMp3()
+		public void TagsAreReadOnAddAndOnlyTheEditedFieldsAreWrittenIntoEachMp3()
 		{
+			var second = Path.Combine(Path.GetDirectoryName(Media("song.mp3")), "song2.mp3");
+			Ffmpeg("-i " + Media("song.mp3") + " -c copy -metadata title=Two " + second);
 			OnUiThread(() =>
 			{
 				var main = StartWithOutput(2);
 				main.AddFileToList(Media("song.mp3"));
+				main.AddFileToList(second);
 				var list = Field<ListView>(main, "listView");
 				Assert.Equal("Someone", ((ConversionInfo)((ConversionItem)list.Items[0].Tag).Info).TagArtist);
-				list.Items[0].Selected = true;
+				list.Items[0].Selected = list.Items[1].Selected = true;
 				string shownTitle = null;
 				WhenShown(f => f is TagsForm, f =>
 				{
 					shownTitle = f.Controls.Find("title", true)[0].Text;
+					f.Controls.Find("artist", true)[0].Text = "";
 					f.Controls.Find("album", true)[0].Text = "First Album";
 					f.Controls.Find("year", true)[0].Text = "2024";
 					((Button)f.AcceptButton).PerformClick();
@@ -69,8 +73,9 @@ namespace FreeVideoToApp.Tests
 				Convert(main);
 				main.Close();
 			});
-			var mp3 = Path.Combine(Output, "song.mp3");
-			Assert.Equal(new[] { "2024", "First Album", "Someone", "Song" }, Probe(mp3, "format_tags=title,artist,album,date").Split(',').OrderBy(t => t));
+			string[] Tags(string mp3) => Probe(Path.Combine(Output, mp3), "format_tags=title,artist,album,date").Split(',').OrderBy(t => t).ToArray();
+			Assert.Equal(new[] { "2024", "First Album", "Song" }, Tags("song.mp3"));
+			Assert.Equal(new[] { "2024", "First Album", "Two" }, Tags("song2.mp3"));
 		}
 	}
 }

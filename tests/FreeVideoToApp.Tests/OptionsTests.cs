@@ -50,6 +50,7 @@ namespace FreeVideoToApp.Tests
 
 				main = Start();
 				Assert.Equal("Klingeltöne", Field<ComboBox>(main, "comboBoxPresetCategories").Items[3]);
+				Assert.Equal("Konvertieren", Field<Button>(main, "buttonStart").Text);
 				main.Close();
 			});
 		}

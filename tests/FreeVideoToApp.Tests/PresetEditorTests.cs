@@ -64,6 +64,26 @@ namespace FreeVideoToApp.Tests
 		}
 
 		[Fact]
+		public void TheLastPresetCannotBeDeletedAndAnEmptiedCategoryIsNotSaved()
+		{
+			OnUiThread(() =>
+			{
+				var main = Start();
+				WhenShown(f => f is PresetEditorForm, f =>
+				{
+					var delete = (Button)f.Controls.Find("deleteButton", true)[0];
+					while (delete.Enabled)
+						delete.PerformClick();
+					Press(f, "okButton");
+				});
+				Click(main, "openCustomPresetEdit_Click");
+				Assert.Equal(new[] { "Ringtones" }, Field<ComboBox>(main, "comboBoxPresetCategories").Items.Cast<string>());
+				main.Close();
+			});
+			Assert.Single(System.Text.RegularExpressions.Regex.Matches(File.ReadAllText(userPresets), "<Category"));
+		}
+
+		[Fact]
 		public void ASizeThatIsNotANumberIsRefusedAndNothingIsSaved()
 		{
 			string before = null, message = null;

@@ -29,6 +29,7 @@ namespace FreeVideoToApp.Tests
 				var categories = Field<ComboBox>(main, "comboBoxPresetCategories");
 				Assert.Equal(new[] { "Phones", "Players", "Audio", "Ringtones" }, categories.Items.Cast<string>());
 				Assert.Equal(0, categories.SelectedIndex);
+				Assert.All(new[] { "buttonStart", "buttonDelSelected", "buttonMoveUp", "buttonMoveDown", "buttonTags" }, b => Assert.False(Field<Button>(main, b).Enabled));
 				Assert.Equal(new[] { "Smartphone MP4", "Phone 3GP" }, Presets(main));
 				Assert.EndsWith(@"FreeVideoToApp\", Field<TextBox>(main, "textBoxOutputFolder").Text);
 				main.Close();

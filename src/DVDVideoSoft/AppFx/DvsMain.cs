@@ -58,6 +58,11 @@ namespace DVDVideoSoft.AppFx
 		{
 			appAsmName = GetType().Assembly.GetName().Name;
 			log = Logger.ForProgram(appAsmName);
+			appRegKey = @"Software\DVDVideoSoft\" + appAsmName;
+			registry = new RegistryHelper(appRegKey);
+			locMgr = new LocalizationManager(registry);
+			// the stored language is the UI culture before the derived form's InitializeComponent
+			locMgr.ApplyCultureForAll(null);
 		}
 
 		static string AppDir
@@ -74,13 +79,10 @@ namespace DVDVideoSoft.AppFx
 			propman = controller.PropMan;
 
 			versionStr = GetType().Assembly.GetName().Version.ToString(3);
-			appRegKey = @"Software\DVDVideoSoft\" + appAsmName;
-			registry = new RegistryHelper(appRegKey);
 			appPersonalProfileDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), @"DVDVideoSoft", appAsmName);
 			appRoamingDir = FileUtils.GetDvsFolder(FileUtils.DvsFolderType.AppData, appAsmName);
 			Directory.CreateDirectory(appRoamingDir);
 
-			locMgr = new LocalizationManager(registry);
 			locMgr.Add(this);
 			themeLoader = new ThemeLoader(Path.Combine(AppDir, @"Themes"));
 			availableThemes = themeLoader.FindThemes();

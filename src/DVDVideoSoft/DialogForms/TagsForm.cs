@@ -29,32 +29,30 @@ namespace DVDVideoSoft.DialogForms
 		}
 
 		/// <summary>
-		/// Shows the first item's tags; OK stores the edited ones into every item.
+		/// Shows the first item's tags; OK stores the fields that were changed into every item.
 		/// </summary>
 		public bool ShowModal(IWin32Window owner, IList<ConversionItem> items)
 		{
 			if (items.Count == 0)
 				return false;
 			var first = (BasicInfo)items[0].Info;
-			title.Text = first.TagTitle;
-			artist.Text = first.TagArtist;
-			album.Text = first.TagAlbum;
-			year.Text = first.TagYear;
-			track.Text = first.TagTrack;
-			genre.Text = first.TagGenreName;
-			comment.Text = first.TagComment;
+			var boxes = new[] { title, artist, album, year, track, genre, comment };
+			var shown = new[] { first.TagTitle, first.TagArtist, first.TagAlbum, first.TagYear, first.TagTrack, first.TagGenreName, first.TagComment };
+			for (var i = 0; i < boxes.Length; i++)
+				boxes[i].Text = shown[i];
 			if (ShowDialog(owner) != DialogResult.OK)
 				return false;
+			System.Func<int, string, string> edited = (i, value) => boxes[i].Text == (shown[i] ?? "") ? value : boxes[i].Text;
 			foreach (var item in items)
 			{
 				var info = (BasicInfo)item.Info;
-				info.TagTitle = title.Text;
-				info.TagArtist = artist.Text;
-				info.TagAlbum = album.Text;
-				info.TagYear = year.Text;
-				info.TagTrack = track.Text;
-				info.TagGenreName = genre.Text;
-				info.TagComment = comment.Text;
+				info.TagTitle = edited(0, info.TagTitle);
+				info.TagArtist = edited(1, info.TagArtist);
+				info.TagAlbum = edited(2, info.TagAlbum);
+				info.TagYear = edited(3, info.TagYear);
+				info.TagTrack = edited(4, info.TagTrack);
+				info.TagGenreName = edited(5, info.TagGenreName);
+				info.TagComment = edited(6, info.TagComment);
 			}
 			log.Info(@"tags edited for " + items.Count + @" file(s)");
 			return true;

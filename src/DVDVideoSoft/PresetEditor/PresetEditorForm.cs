@@ -19,7 +19,7 @@ namespace DVDVideoSoft.PresetEditor
 			width = new TextBox { Name = @"width" }, height = new TextBox { Name = @"height" }, videoBitrate = new TextBox { Name = @"videoBitrate" }, audioBitrate = new TextBox { Name = @"audioBitrate" };
 		readonly ComboBox category = new ComboBox(), format = new ComboBox(), extension = new ComboBox(), videoCodec = new ComboBox();
 		readonly List<Label> labels = new List<Label>();
-		readonly Button addButton = new Button { Name = @"addButton" }, deleteButton = new Button(),
+		readonly Button addButton = new Button { Name = @"addButton" }, deleteButton = new Button { Name = @"deleteButton" },
 			okButton = new Button { Name = @"okButton" }, cancelButton = new Button { DialogResult = DialogResult.Cancel };
 		PresetCollection original, edited;
 		Preset current;
@@ -141,7 +141,7 @@ namespace DVDVideoSoft.PresetEditor
 		void Show(Preset preset)
 		{
 			current = preset;
-			deleteButton.Enabled = preset != null;
+			deleteButton.Enabled = preset != null && edited.Presets.Count > 1;
 			if (preset == null)
 				return;
 			name.Text = preset.Name;

@@ -172,7 +172,7 @@ namespace DVDVideoSoft.VideoUtils
 					try
 					{
 						ConvertItem(self, convertPreset, item, output, i, items.Count);
-						if (!self.CancellationPending && tagsWriter != null && VideoDefs.IsTaggableFormat(output))
+						if (!self.CancellationPending && tagsWriter != null && Path.GetExtension(output).ToLowerInvariant() == AudioFormat.GetFormatExt(AudioFormat.ID.MP3))
 							tagsWriter.Write(output, (BasicInfo)item.Info);
 						if (!self.CancellationPending && saveItunesPlaylist)
 							iTunesHelper.AddToPlaylist(output);

@@ -55,11 +55,9 @@ namespace DVDVideoSoft.VideoUtils
 				{ @"title", tags.TagTitle }, { @"artist", tags.TagArtist }, { @"album", tags.TagAlbum }, { @"date", tags.TagYear },
 				{ @"track", tags.TagTrack }, { @"genre", tags.TagGenreName }, { @"comment", tags.TagComment }
 			};
+			// an empty value removes the tag that the copy would keep
 			foreach (var pair in values)
-			{
-				if (!string.IsNullOrEmpty(pair.Value))
-					args.AddRange(new[] { @"-metadata", pair.Key + @"=" + pair.Value });
-			}
+				args.AddRange(new[] { @"-metadata", pair.Key + @"=" + pair.Value });
 			args.Add(temp);
 			VideoFunctions.Run(@"ffmpeg", args.ToArray());
 			File.Delete(fileName);
