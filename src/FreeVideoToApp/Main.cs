@@ -198,18 +198,20 @@ namespace FreeVideoToApp
 				// Any command-line argument marks the session as launched with files, even if none
 				// of them exist. Conversion then starts at once.
 				fileAdded = arguments.Count > 0;
-				try
+				foreach (string file in arguments)
 				{
-					foreach (string file in arguments)
+					try
 					{
 						if (System.IO.File.Exists(file))
 						{
 							AddFileToList(file);
 						}
 					}
+					catch (Exception ex)
+					{
+						log.Error(@"File: """ + file + @""" " + ex.Message);
+					}
 				}
-				catch
-				{}
 
 				if (listView.Items.Count > 0)
 				{
@@ -326,6 +328,11 @@ namespace FreeVideoToApp
 
 		IPresetEditor GetPresetEditor()
 		{
+			if (presetEditor != null)
+			{
+				return presetEditor;
+			}
+
 			presetEditor = propman.GetCodeObject(PresetEditor_PN) as IPresetEditor;
 			if (presetEditor != null)
 			{
@@ -1572,34 +1579,40 @@ namespace FreeVideoToApp
 				menuItemRemoveAll_Click(sender, e);
 				var sb = new StringBuilder();
 				TextReader tr = new StreamReader(openFileDialog.FileName);
-				while (true)
+				try
 				{
-					// Reading stops at end of file or at the first blank line. Any lines after a
-					// blank line are ignored.
-					var s = tr.ReadLine();
-					if (string.IsNullOrEmpty(s))
+					while (true)
 					{
-						break;
-					}
-					try
-					{
-						AddFileToList(s);
-					}
-					catch (FileAdditionException ex)
-					{
-						sb.AppendFormat(" > {0}", Path.GetFileName(s));
-						switch (ex.ErrorType)
+						// Reading stops at end of file or at the first blank line. Any lines after a
+						// blank line are ignored.
+						var s = tr.ReadLine();
+						if (string.IsNullOrEmpty(s))
 						{
-							case FileAdditionException.ErrorTypeEnum.AlreadyExist:
-								sb.Append(" (already");
-								break;
-							default:
-								log.Error(@"Message: " + ex.Message);
-								break;
+							break;
+						}
+						try
+						{
+							AddFileToList(s);
+						}
+						catch (FileAdditionException ex)
+						{
+							sb.AppendFormat(" > {0}", Path.GetFileName(s));
+							switch (ex.ErrorType)
+							{
+								case FileAdditionException.ErrorTypeEnum.AlreadyExist:
+									sb.Append(" (already");
+									break;
+								default:
+									log.Error(@"Message: " + ex.Message);
+									break;
+							}
 						}
 					}
 				}
-				tr.Close();
+				finally
+				{
+					tr.Close();
+				}
 				UpdateButtons();
 
 				if (sb.Length > 0)
@@ -1814,10 +1827,10 @@ namespace FreeVideoToApp
 			if (GetSettingsForm().ShowModal(optionsPropsProvider) == DialogResult.OK)
 			{
 				((IPropsSaveToHelper)optionsPropsProvider).SaveTo(new RegistryPropsWriter(appRegKey));
-			}
 
-			log.Info(@"app options closed with OK");
-			appExtender.DoAction(appExtender_OptionsClosedWithOK, this, generalPropsProvider, null);
+				log.Info(@"app options closed with OK");
+				appExtender.DoAction(appExtender_OptionsClosedWithOK, this, generalPropsProvider, null);
+			}
 			log.Debug(@"Leaving [iTunesToolStripItem_DropDownOpening()]");
 		}
 
@@ -2480,7 +2493,11 @@ namespace FreeVideoToApp
 				{
 					main.doubleCombo.OnSystemThemeChanged(main.visualStylesEnabled);
 				}
-				float dpi = main.CreateGraphics().DpiX;
+				float dpi;
+				using (var graphics = main.CreateGraphics())
+				{
+					dpi = graphics.DpiX;
+				}
 				AdjustForDpi(dpi);
 				// The DPI is stored on the form so ApplyBorderlessLayout can reuse it.
 				main.dpiX = dpi;

@@ -54,6 +54,7 @@ namespace Startup
                 f.ProgramPageUrlSubstring = DVDVideoSoft.Utils.Programs.GetProgramPageUrlSubstring(appName);
                 f.Icon = FreeVideoToApp.Properties.Resources.FormIcon;
                 f.ShowModal(null);
+                form = null;
             }
 
             if (form != null)
