@@ -20,7 +20,7 @@ namespace FreeVideoToApp
 {
 	public sealed class Main : DvsMain
 	{
-		readonly string workingDir;
+		readonly string tagsWriter_PN;
 
 		string mediaConverterAssemblyName;
 
@@ -28,7 +28,7 @@ namespace FreeVideoToApp
 		ResourceManager presetsResman;
 
 		bool firstActivation;
-		bool fileAdded;
+		bool launchedWithFiles;
 		bool toolBarExecuted;
 		object isItunesInstalled;
 
@@ -52,10 +52,10 @@ namespace FreeVideoToApp
 		LayoutAdjuster layoutAdjuster = new LayoutAdjuster();
 		ToolTip presetToolTip;
 
-		int startMainMenuIndex;
-		int currentFullTime;
-		bool irrelevantPresetFileMowedAlready;
-		bool negativeOnSystemThemeChanged;
+		int closeDelay;
+		int closeTimeElapsed;
+		bool brokenPresetFileMoved;
+		bool visualStylesDisabled;
 		int currentFileIndex;
 
 		#region constructor
@@ -63,11 +63,11 @@ namespace FreeVideoToApp
 		public Main()
 		{
 			firstActivation = true;
-			workingDir = FileUtils.DirAssemblyConfiguration;
+			tagsWriter_PN = FileUtils.DirAssemblyConfiguration;
 			mediaConverterAssemblyName = FileUtils.DirAssemblyConfiguration;
 			resman = new ComponentResourceManager(typeof(Main));
 			presetsResman = new ResourceManager(FileUtils.DirAssemblyConfiguration, typeof(CommonData).Assembly);
-			startMainMenuIndex = 1000;
+			closeDelay = 1000;
 			currentFileIndex = -1;
 
 			log.Trace(@"Entering [Main] constructor");
@@ -197,7 +197,7 @@ namespace FreeVideoToApp
 				GetCommandLineFiles(arguments);
 				// Any command-line argument marks the session as launched with files, even if none
 				// of them exist. Conversion then starts at once.
-				fileAdded = arguments.Count > 0;
+				launchedWithFiles = arguments.Count > 0;
 				foreach (string file in arguments)
 				{
 					try
@@ -219,7 +219,7 @@ namespace FreeVideoToApp
 				}
 				layoutAdjuster.UpdateColumnWidth();
 
-				if (fileAdded)
+				if (launchedWithFiles)
 				{
 					buttonStart_Click(null, null);
 				}
@@ -270,9 +270,9 @@ namespace FreeVideoToApp
 						mediaConverter.Init(TagsWriter, mediaConverterAssemblyName);
 						mediaConverter.SetTempPath(GetCurrentOutFolder());
 						mediaConverter.SetResourceManagers(resman, presetsResman);
-						mediaConverter.progressChangedEvent += workerConers_ProgressChanged;
-						mediaConverter.completedEvent += workerConers_RunWorkerCompleted;
-						mediaConverter.itemProcessedEvent += workerConers_ItemProcessed;
+						mediaConverter.progressChangedEvent += mediaConverter_ProgressChanged;
+						mediaConverter.completedEvent += mediaConverter_RunWorkerCompleted;
+						mediaConverter.itemProcessedEvent += mediaConverter_ItemProcessed;
 						mediaConverter.SetIProgress(ProgressForm);
 					}
 
@@ -306,7 +306,7 @@ namespace FreeVideoToApp
 			{
 				if (mediaTagsWriter == null)
 				{
-					mediaTagsWriter = propman.GetCodeObject(workingDir) as IMediaTagsWriter;
+					mediaTagsWriter = propman.GetCodeObject(tagsWriter_PN) as IMediaTagsWriter;
 
 					if (mediaTagsWriter != null)
 					{
@@ -412,7 +412,7 @@ namespace FreeVideoToApp
 			doubleCombo.AdjustTheme();
 			SetLabelPositions(true);
 
-			negativeOnSystemThemeChanged = !(this.visualStylesEnabled);
+			visualStylesDisabled = !(this.visualStylesEnabled);
 
 			SetTheme(false);
 		}
@@ -425,7 +425,7 @@ namespace FreeVideoToApp
 		/// UserState carries the percentage of the current file as a double. "{0:f}" prints two
 		/// decimals, so 42.5 shows as " 42.50% &lt;title&gt;".
 		/// </summary>
-		void workerConers_ProgressChanged(object sender, ProgressChangedEventArgs e)
+		void mediaConverter_ProgressChanged(object sender, ProgressChangedEventArgs e)
 		{
 			var caption = new StringBuilder();
 
@@ -435,14 +435,14 @@ namespace FreeVideoToApp
 			Text = caption.ToString();
 		}
 
-		void workerConers_ItemProcessed(object sender, ItemProcessedEventArgs e)
+		void mediaConverter_ItemProcessed(object sender, ItemProcessedEventArgs e)
 		{
 			log.Info(@"item processed starting. item state object: ");
 			appExtender.DoAction(appExtender_ItemProcessed, null, e.State, null);
 			log.Debug(@"item processed ended");
 		}
 
-		void workerConers_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+		void mediaConverter_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
 		{
 			log.Debug(@"processing worker complete");
 			Text = GetAppTitleWithVersion();
@@ -459,28 +459,28 @@ namespace FreeVideoToApp
 			toolBarExecuted = true;
 
 			// Each non-null entry counts as one failed file.
-			int mediaInfosLength = 0;
+			int failedCount = 0;
 			foreach (var info in MediaConverter.ErrorInfos)
 			{
 				if (info != null)
-					mediaInfosLength++;
+					failedCount++;
 			}
 
 			FinishSound soundID;
-			var bfResultTxt = new StringBuilder();
-			if (mediaInfosLength > 0)
+			var resultText = new StringBuilder();
+			if (failedCount > 0)
 			{
 				// error
 				soundID = FinishSound.Stopped;
-				bfResultTxt.AppendFormat(@"{0} {1}", mediaInfosLength.ToString(), CommonData.FileIsFailed);
-				log.Error(bfResultTxt.ToString());
+				resultText.AppendFormat(@"{0} {1}", failedCount.ToString(), CommonData.FileIsFailed);
+				log.Error(resultText.ToString());
 			}
 			else
 			{
 				// all is ok! :)
 				soundID = FinishSound.Success;
-				bfResultTxt.Append(CommonData.ConversionCompleteSuccessful);
-				log.Info(bfResultTxt.ToString());
+				resultText.Append(CommonData.ConversionCompleteSuccessful);
+				log.Info(resultText.ToString());
 			}
 
 			Functions.PlayFinishSound(soundID);
@@ -505,11 +505,11 @@ namespace FreeVideoToApp
 			}
 			else
 			{
-				if (mediaInfosLength == 0)
+				if (failedCount == 0)
 				{
 					ProgressForm.AddProcessString(new ProcessingString(ProcessingString.StringKind.Success));
 				}
-				else if (mediaInfosLength < (listView).Items.Count)
+				else if (failedCount < (listView).Items.Count)
 				{
 					ProgressForm.AddProcessString(CommonData.SomeFilesWereNotProcessed, FormProgress.CommonIcons.Info,
 													   ProgressForm.GetColor(ProgressColorKind.Current));
@@ -524,7 +524,7 @@ namespace FreeVideoToApp
 
 				// When launched with command-line files, the app closes by itself once the batch
 				// completes.
-				if (fileAdded)
+				if (launchedWithFiles)
 				{
 					ProgressForm.HideAndClear();
 					sendCloseSignal(0);
@@ -547,10 +547,10 @@ namespace FreeVideoToApp
 			}
 			else
 			{
-				// startMainMenuIndex holds the close delay in milliseconds here. The elapsed time
-				// is reset so each request waits its full delay.
-				currentFullTime = 0;
-				startMainMenuIndex = delay;
+				// The delay is in milliseconds. The elapsed time is reset so each request waits its
+				// full delay.
+				closeTimeElapsed = 0;
+				closeDelay = delay;
 				closeTimer.Enabled = true;
 			}
 		}
@@ -652,7 +652,7 @@ namespace FreeVideoToApp
 			{
 			}
 
-			if (!propman.ContainsCodeObject(workingDir))
+			if (!propman.ContainsCodeObject(tagsWriter_PN))
 			{
 				buttonTags.Visible = false;
 				menuItemTags.Visible = tagsSeparator.Visible = false;
@@ -677,7 +677,7 @@ namespace FreeVideoToApp
 		void InitPresetListDependentUi()
 		{
 			// IsThemeActive returns 0 when visual styles are off.
-			negativeOnSystemThemeChanged = NativeMethods.IsThemeActive() == 0;
+			visualStylesDisabled = NativeMethods.IsThemeActive() == 0;
 
 			comboBoxPresetCategories.Items.Clear();
 			foreach (var key in presets.Categories)
@@ -687,7 +687,7 @@ namespace FreeVideoToApp
 			}
 			// The handler is attached only here, and Load runs once. Attaching it again would fill
 			// the preset list twice on every change.
-			comboBoxPresetCategories.SelectedIndexChanged += comboBox2_SelectedIndexChanged;
+			comboBoxPresetCategories.SelectedIndexChanged += comboBoxPresetCategories_SelectedIndexChanged;
 
 			// Setting the category index inside this call fires the handler just attached, and
 			// that fills the preset combo.
@@ -760,9 +760,9 @@ namespace FreeVideoToApp
 				// index appended. The next call then copies a fresh file from the
 				// install folder. The flag allows only one rename per run, so a broken install
 				// copy cannot cause endless retries.
-				if (!irrelevantPresetFileMowedAlready)
+				if (!brokenPresetFileMoved)
 				{
-					irrelevantPresetFileMowedAlready = true;
+					brokenPresetFileMoved = true;
 					var string1 = Path.GetDirectoryName(path) + @"\"
 				   + Path.GetFileNameWithoutExtension(path)
 				   + @"_old"
@@ -914,9 +914,9 @@ namespace FreeVideoToApp
 			ProgressForm.SetCaptionBase(CommonData.ConversionProgress, true);
 
 			// categories changed
-			comboBoxPresetCategories.SelectedIndexChanged -= comboBox2_SelectedIndexChanged;
+			comboBoxPresetCategories.SelectedIndexChanged -= comboBoxPresetCategories_SelectedIndexChanged;
 			InitConfigDependentUi();
-			comboBoxPresetCategories.SelectedIndexChanged += comboBox2_SelectedIndexChanged;
+			comboBoxPresetCategories.SelectedIndexChanged += comboBoxPresetCategories_SelectedIndexChanged;
 
 			if (layoutAdjuster.Initialized)
 				layoutAdjuster.ApplyBorderlessLayout(themeLoader.IsBorderless);
@@ -1019,9 +1019,9 @@ namespace FreeVideoToApp
 			return item;
 		}
 
-		ConversionItem BuildOutputName(int index, string extension, bool input, List<string> addedNames)
+		ConversionItem BuildOutputName(int index, string extension, bool selectedItems, List<string> addedNames)
 		{
-			var item = input
+			var item = selectedItems
 				? listView.SelectedItems[index].Tag as ConversionItem
 				: listView.Items[index].Tag as ConversionItem;
 
@@ -1454,7 +1454,7 @@ namespace FreeVideoToApp
 			listView.Refresh(false); // just for refreshing background image in listview
 		}
 
-		void iTunesToolStripItem_AudioTrackChanged(object sender, EventArgs e)
+		void menuItemAudioTrack_Click(object sender, EventArgs e)
 		{
 			var ci = SelectedConversionItem;
 
@@ -1679,7 +1679,7 @@ namespace FreeVideoToApp
 			}
 		}
 
-		void comboBox2_SelectedIndexChanged(object sender, EventArgs e)
+		void comboBoxPresetCategories_SelectedIndexChanged(object sender, EventArgs e)
 		{
 			InitCategorySelection((sender as ComboBox).SelectedIndex);
 			generalPropsProvider.Set(LastCategoryIndex_PN, (sender as ComboBox).SelectedIndex);
@@ -1795,8 +1795,8 @@ namespace FreeVideoToApp
 		{
 			// The elapsed time grows by the timer interval on each tick. With the default 100 ms
 			// interval, a delay of 50 or 0 closes the form on the first tick.
-			currentFullTime += (sender as Timer).Interval;
-			if (currentFullTime > startMainMenuIndex)
+			closeTimeElapsed += (sender as Timer).Interval;
+			if (closeTimeElapsed > closeDelay)
 			{
 				Close();
 			}
@@ -1873,7 +1873,7 @@ namespace FreeVideoToApp
 				var tracks = ci.TrackSet as TrackSet;
 				foreach (var track in tracks.Tracks)
 				{
-					var trackItem = menuItemAudioTracks.DropDownItems.Add(track.Name, null, iTunesToolStripItem_AudioTrackChanged);
+					var trackItem = menuItemAudioTracks.DropDownItems.Add(track.Name, null, menuItemAudioTrack_Click);
 					trackItem.Tag = track.InternalIndex;
 				}
 
