@@ -139,7 +139,7 @@ namespace FreeVideoToApp
 			locMgr.ApplyCultureForAll(null);
 			log.Info(@"Start of Init of app layout: positions of buttons, caption, textboxes");
 
-			appExtender.DoAction(appExtender_ActionComplete, this, null, !(NativeMethods.IsThemeActive() == 0));
+			appExtender.DoAction(appExtender_ActionComplete, this, null, NativeMethods.IsThemeActive() != 0);
 
 			// The duration column is the measured width of "0:00:00" plus 30%. For example, 40 px
 			// becomes 52 px. The name column takes the rest, less 4 px.
@@ -412,7 +412,7 @@ namespace FreeVideoToApp
 			doubleCombo.AdjustTheme();
 			SetLabelPositions(true);
 
-			visualStylesDisabled = !(this.visualStylesEnabled);
+			visualStylesDisabled = !visualStylesEnabled;
 
 			SetTheme(false);
 		}
@@ -427,12 +427,8 @@ namespace FreeVideoToApp
 		/// </summary>
 		void mediaConverter_ProgressChanged(object sender, ProgressChangedEventArgs e)
 		{
-			var caption = new StringBuilder();
-
 			//percent of 1 file
-			caption.AppendFormat(" {0:f}% {1}", (double)e.UserState, GetAppTitleWithVersion());
-
-			Text = caption.ToString();
+			Text = string.Format(" {0:f}% {1}", (double)e.UserState, GetAppTitleWithVersion());
 		}
 
 		void mediaConverter_ItemProcessed(object sender, ItemProcessedEventArgs e)
@@ -472,7 +468,7 @@ namespace FreeVideoToApp
 			{
 				// error
 				soundID = FinishSound.Stopped;
-				resultText.AppendFormat(@"{0} {1}", failedCount.ToString(), CommonData.FileIsFailed);
+				resultText.AppendFormat(@"{0} {1}", failedCount, CommonData.FileIsFailed);
 				log.Error(resultText.ToString());
 			}
 			else
@@ -509,7 +505,7 @@ namespace FreeVideoToApp
 				{
 					ProgressForm.AddProcessString(new ProcessingString(ProcessingString.StringKind.Success));
 				}
-				else if (failedCount < (listView).Items.Count)
+				else if (failedCount < listView.Items.Count)
 				{
 					ProgressForm.AddProcessString(CommonData.SomeFilesWereNotProcessed, FormProgress.CommonIcons.Info,
 													   ProgressForm.GetColor(ProgressColorKind.Current));
@@ -632,21 +628,20 @@ namespace FreeVideoToApp
 		{
 			// The combo holds localized names, so the key is translated first and matched by
 			// display text. The result is -1 when no item matches.
-			var newKey = presetsResman.GetString(key);
-			if (!string.IsNullOrEmpty(newKey))
-				key = newKey;
-			var index = comboBoxPresetCategories.Items.IndexOf(key);
-			return index;
+			var name = presetsResman.GetString(key);
+			if (!string.IsNullOrEmpty(name))
+				key = name;
+			return comboBoxPresetCategories.Items.IndexOf(key);
 		}
 
 		void InitTitleDependentUi()
 		{
 			try
 			{
-				buttonMoveUp.Image = (Image) new Bitmap(typeof (Main).Assembly.GetManifestResourceStream(versionStr + @".Resources.Icons.Listbox-SelectAll.png"));
-				buttonMoveDown.Image = (Image) new Bitmap(typeof (Main).Assembly.GetManifestResourceStream(versionStr + @".Resources.Icons.Listbox-DelSelected.png"));
-				buttonCustomPresetEdit.Image = (Image) new Bitmap(typeof (Main).Assembly.GetManifestResourceStream(versionStr + @".Resources.Icons.Listbox-RemoveAll.png"));
-				buttonOpenFolder.Image = (Image) new Bitmap(typeof (Main).Assembly.GetManifestResourceStream(versionStr + @".Resources.Icons.Preset_Category_edit.png"));
+				buttonMoveUp.Image = new Bitmap(typeof(Main).Assembly.GetManifestResourceStream(versionStr + @".Resources.Icons.Listbox-SelectAll.png"));
+				buttonMoveDown.Image = new Bitmap(typeof(Main).Assembly.GetManifestResourceStream(versionStr + @".Resources.Icons.Listbox-DelSelected.png"));
+				buttonCustomPresetEdit.Image = new Bitmap(typeof(Main).Assembly.GetManifestResourceStream(versionStr + @".Resources.Icons.Listbox-RemoveAll.png"));
+				buttonOpenFolder.Image = new Bitmap(typeof(Main).Assembly.GetManifestResourceStream(versionStr + @".Resources.Icons.Preset_Category_edit.png"));
 			}
 			catch
 			{
@@ -672,7 +667,7 @@ namespace FreeVideoToApp
 			}
 		}
 
-		#region main combpoboxes functions
+		#region main combo boxes functions
 
 		void InitPresetListDependentUi()
 		{
@@ -682,8 +677,8 @@ namespace FreeVideoToApp
 			comboBoxPresetCategories.Items.Clear();
 			foreach (var key in presets.Categories)
 			{
-				var string1 = presetsResman.GetString(key);
-				comboBoxPresetCategories.Items.Add(string.IsNullOrEmpty(string1) ? key : string1);
+				var name = presetsResman.GetString(key);
+				comboBoxPresetCategories.Items.Add(string.IsNullOrEmpty(name) ? key : name);
 			}
 			// The handler is attached only here, and Load runs once. Attaching it again would fill
 			// the preset list twice on every change.
@@ -716,16 +711,16 @@ namespace FreeVideoToApp
 				layoutAdjuster.UpdateColumnWidth();
 			}
 		}
-		#endregion main combopobxes functions
+		#endregion main combo boxes functions
 
-		#region themes event handler functions
+		#region options event handler functions
 
 		void optionsForm_CheckUpdatesClicked(object sender, EventArgs e)
 		{
 			CheckForUpdates(false);
 		}
 
-		#endregion themes event handler functions
+		#endregion options event handler functions
 
 		protected override bool LoadPresets()
 		{
@@ -763,12 +758,12 @@ namespace FreeVideoToApp
 				if (!brokenPresetFileMoved)
 				{
 					brokenPresetFileMoved = true;
-					var string1 = Path.GetDirectoryName(path) + @"\"
+					var oldPath = Path.GetDirectoryName(path) + @"\"
 				   + Path.GetFileNameWithoutExtension(path)
 				   + @"_old"
 				   + Path.GetExtension(path);
-					string1 = FileUtils.AppendIndexToFileName(string1);
-					File.Move(path, @string1);
+					oldPath = FileUtils.AppendIndexToFileName(oldPath);
+					File.Move(path, oldPath);
 					return LoadPresets();
 				}
 				return false;
@@ -958,9 +953,7 @@ namespace FreeVideoToApp
 			log.Debug(@"Starting conversion");
 
 			Preset preset = SelectedPreset;
-			var sb = new StringBuilder();
-			sb.AppendFormat(@"preset:[ID={0} Description={1}]", preset.Name, preset.Description);
-			log.Info(sb.ToString());
+			log.Info(string.Format(@"preset:[ID={0} Description={1}]", preset.Name, preset.Description));
 
 			// don't forget to set preset to convert to
 			MediaConverter.SetPreset(preset);
@@ -1133,7 +1126,7 @@ namespace FreeVideoToApp
 			}
 
 			// 1 - duration field
-			var len = fileDuration == -1 ? "--:--:--" : new TimeSpan((long) (fileDuration*Math.Pow(10, 7))).ToString().Substring(0, 8);
+			var len = fileDuration == -1 ? "--:--:--" : new TimeSpan((long) (fileDuration * TimeSpan.TicksPerSecond)).ToString().Substring(0, 8);
 
 			// 2 - filename field
 			var item = listView.Items.Add(fileName);
@@ -1357,7 +1350,7 @@ namespace FreeVideoToApp
 					catch (Exception ex)
 					{
 						errors.AppendFormat(" > {0}", Path.GetFileName(file));
-						log.Error(@"File: """ + file + "" + ex.Message);
+						log.Error(@"File: """ + file + ex.Message);
 					}
 				}
 			}
@@ -1882,8 +1875,7 @@ namespace FreeVideoToApp
 				{
 					// SelectedAudioTrackIds[0] is a menu position, and the menu is built in the
 					// same order as tracks.Tracks.
-					var checkedItem = (menuItemAudioTracks.DropDownItems[info.SelectedAudioTrackIds[0]] as ToolStripMenuItem);
-					checkedItem.Checked = true;
+					(menuItemAudioTracks.DropDownItems[info.SelectedAudioTrackIds[0]] as ToolStripMenuItem).Checked = true;
 				}
 			}
 		}
@@ -1916,10 +1908,7 @@ namespace FreeVideoToApp
 		{
 			if (player.IsOpen)
 			{
-				if (player.IsOpen)
-				{
-					player.Close();
-				}
+				player.Close();
 
 				menuItemPlay.Text = CommonData.Play;
 			}
@@ -1948,10 +1937,6 @@ namespace FreeVideoToApp
 
 		#region core version functions
 
-		#region wtf
-
-		#region to be reorganized or refactored
-
 		protected override void Dispose(bool disposing)
 		{
 			if (disposing && (_components != null))
@@ -1960,8 +1945,6 @@ namespace FreeVideoToApp
 			}
 			base.Dispose(disposing);
 		}
-
-		#endregion to be reorganized or refactored
 
 		#region InitializeComponent
 
@@ -2413,8 +2396,6 @@ namespace FreeVideoToApp
 		ToolStripMenuItem menuItemEnableLog;
 
 		#endregion InitializeComponent
-
-		#endregion wtf
 
 		#endregion core version functions
 
